@@ -47,7 +47,7 @@ namespace HelpLibraryManagerLauncher
             List<string> lines = File.Exists(store) ? File.ReadAllLines(store).ToList() : new List<string>();
 
             if (isUninstall) {
-                if (lines.RemoveAll(line => line.StartsWith(catalog, StringComparison.Ordinal)) == 0)
+                if (lines.RemoveAll(line => line.StartsWith(catalog, StringComparison.OrdinalIgnoreCase)) == 0)
                     return 200; // NoBooksToUninstall
             }
             else {
