@@ -10,7 +10,6 @@ namespace HelpManagerCustomActions
     using System.Text;   
     using System.Windows.Forms;
     using System.Diagnostics;
-    using System.Globalization; 
 
 	#endregion Namespaces
 
@@ -166,7 +165,7 @@ namespace HelpManagerCustomActions
 
                     HelpVwLauncher helpLauncher = new HelpVwLauncher(myHelpPath);
 
-                    HelpVwLauncherErrors ret_val = helpLauncher.RegisterHelp(cmdLine.ToString(CultureInfo.InvariantCulture));
+                    HelpVwLauncherErrors ret_val = helpLauncher.RegisterHelp(cmdLine);
                                     
                     logFile.Write(string.Format("RegisterHelp -> exit code:{0}", ret_val));
 
@@ -266,13 +265,13 @@ namespace HelpManagerCustomActions
 
                     logFile.Write(string.Format("RegisterHelp -> message:{0}", strErrMsg));
 
-                    if (!isUninstallInProgress && ret_val != 0) {
-                        string strTempLabel = string.Format("Unable to install/uninstall Metadraw.NET 4 Help. \r\n See 'MD4HelpViewer.log' file for details.");
+                    if (!isUninstallInProgress && ret_val != HelpVwLauncherErrors.NoError) {
+                        string strTempLabel = "Unable to install/uninstall Metadraw.NET 4 Help. \r\n See 'MD4HelpViewer.log' file for details.";
                         MessageBox.Show(strTempLabel, "HelpViewer Register/Unregister", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
 
                     logFile.WriteStopMarker(isUninstallInProgress ? "Metadraw 4 Help - Uninstallation" : "Metadraw 4 Help - Installation");
-                    logFile.Write(string.Format(" "));
+                    logFile.Write(" ");
                 }
             }
             catch (Exception ex) {

@@ -60,12 +60,11 @@ namespace HelpManagerCustomActions
 
             try {
                 string runFileName = string.Format(@"{0}\{1}", this.AppRoot, HelpLibraryManagerLauncherExe);
-                string runArguments = sArguments;
 
                 Process p = new Process {
                     StartInfo = {
                         FileName = runFileName,
-                        Arguments = runArguments,
+                        Arguments = sArguments,
                         UseShellExecute = false,
                         RedirectStandardInput = true,
                         WindowStyle = ProcessWindowStyle.Hidden,
